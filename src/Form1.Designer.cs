@@ -45,7 +45,7 @@ namespace VoirHexa
             // Form1
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
-            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.None;
             this.ClientSize = new System.Drawing.Size(775, 557);
             this.Controls.Add(this.scroll);
             this.DoubleBuffered = true;

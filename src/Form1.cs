@@ -168,9 +168,6 @@ namespace VoirHexa
                 if (f == null)
                 {
                     f = File.OpenRead(Program.NomFic);
-                    // The scroll bar is shown only when the file is larger than one 512-byte
-                    // screen.
-                    scroll.Visible = f.Length > 512;
 
                     if (f.Length >= 3)
                     {
@@ -182,6 +179,9 @@ namespace VoirHexa
 
                         if (!enUTF8) CheckFileType();
                     }
+                    // The scroll bar is shown only when the file is larger than one 512-byte
+                    // screen.
+                    scroll.Visible = f.Length > 512;
                     if (scroll.Visible)
                     {
                         // Maximum is length - 1 + 512 with LargeChange 512, so the largest value a
@@ -227,9 +227,7 @@ namespace VoirHexa
                 if ((b & 0x80) != 0x00) ++total;
                 if ((b & 0xC0) == 0xC0 && i < size - 1 && (buf[i + 1] & 0xC0) == 0x80)
                 {
-                    // The continuation byte is skipped so it is not seen as the start of another
-                    // pair, though it is still counted in total on the next pass only if visited.
-                    ++oktet; ++i;
+                    ++oktet;
                 }
             }
             if (oktet > 0 && oktet >= total / 2)
@@ -303,7 +301,7 @@ namespace VoirHexa
                 }
                 else if (e.Location.X >= 550 && e.Location.X < 550 + 16 * 12)
                 {
-                    souris = new Point((e.Location.X - 552) / 12, (e.Location.Y - 5) / 16);
+                    souris = new Point((e.Location.X - 550) / 12, (e.Location.Y - 5) / 16);
                 }
             }
             Refresh();

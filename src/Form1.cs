@@ -169,6 +169,7 @@ namespace VoirHexa
                 {
                     f = File.OpenRead(Program.NomFic);
 
+                    enUTF8 = false;
                     if (f.Length >= 3)
                     {
                         byte[] octet = new byte[3];
@@ -184,12 +185,14 @@ namespace VoirHexa
                     scroll.Visible = f.Length > 512;
                     if (scroll.Visible)
                     {
-                        // Maximum is length - 1 + 512 with LargeChange 512, so the largest value a
+                        // Maximum is length - 1 + 511 with LargeChange 512, so the largest value a
                         // user can scroll to is length - 1, the last byte, and its row stays on
-                        // screen.
+                        // screen. The value goes back to the base first, so a lower Maximum does not
+                        // move it and raise ValueChanged.
+                        scroll.Value = adresseBase;
                         scroll.Maximum = (int)f.Length - 1;
                         scroll.SmallChange = 16;
-                        scroll.Maximum += 512;
+                        scroll.Maximum += 511;
                         scroll.LargeChange = 512;
                     }
                 }
@@ -252,6 +255,7 @@ namespace VoirHexa
                 Program.NomFic = ofd.FileName;
                 bytes = null;
                 adresseBase = 0;
+                if (f != null) f.Dispose();
                 f = null;
                 Refresh();
             }
@@ -264,6 +268,7 @@ namespace VoirHexa
                 string[] fichiers = (string[])e.Data.GetData(DataFormats.FileDrop);
                 Program.NomFic = fichiers[0];
                 bytes = null;
+                if (f != null) f.Dispose();
                 f = null;
                 adresseBase = 0;
                 Refresh();
@@ -343,9 +348,9 @@ namespace VoirHexa
                 case Keys.Home: adresseBase = 0; break;
                 case Keys.End: adresseBase = (int)f.Length; break;
             }
-            // Clamped to 0..length; End puts the base at the file length, so the last row is shown
-            // at the top.
-            adresseBase = Math.Max(0, Math.Min((int)f.Length, adresseBase));
+            // Clamped to 0..length - 1; End puts the base at the last byte, so the last row is
+            // shown at the top.
+            adresseBase = Math.Max(0, Math.Min((int)f.Length - 1, adresseBase));
 
             if (originale != adresseBase)
             {

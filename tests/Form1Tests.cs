@@ -117,7 +117,8 @@ namespace VoirHexa.Tests
         [Test]
         public void DoubleClicOuvreLeFichierChoisi()
         {
-            Fenetre f = Ouvrir(Fichier(Suite(2000)));
+            string premier = Fichier(Suite(2000));
+            Fenetre f = Ouvrir(premier);
             f.Touche(Keys.End);
             string choisi = Fichier(Encoding.ASCII.GetBytes("choisi"));
             int essais = 0;
@@ -141,13 +142,15 @@ namespace VoirHexa.Tests
             Assert.AreEqual("View Hexa - " + choisi, f.Text);
             Assert.AreEqual(0, f.AdresseBase);
             CollectionAssert.AreEqual(File.ReadAllBytes(choisi), f.Octets);
+            Libere(premier);
         }
 
         [Test]
         public void GlisserDeposerUnSeulFichierExistant()
         {
             string fic = Fichier(Encoding.ASCII.GetBytes("depose"));
-            Fenetre f = Ouvrir(Fichier(Suite(2000)));
+            string premier = Fichier(Suite(2000));
+            Fenetre f = Ouvrir(premier);
             Assert.AreEqual(DragDropEffects.Copy, f.Glisser(fic));
             Assert.AreEqual(DragDropEffects.None, f.Glisser(fic, fic));
             Assert.AreEqual(DragDropEffects.None, f.Glisser(fic + ".absent"));
@@ -156,6 +159,13 @@ namespace VoirHexa.Tests
             Assert.AreEqual("View Hexa - " + fic, f.Text);
             Assert.AreEqual(0, f.AdresseBase);
             CollectionAssert.AreEqual(File.ReadAllBytes(fic), f.Octets);
+            Libere(premier);
+        }
+
+        // Throws while the viewer still holds the file open.
+        static void Libere(string fichier)
+        {
+            using (File.Open(fichier, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
         }
 
         [Test]
@@ -169,6 +179,11 @@ namespace VoirHexa.Tests
             CollectionAssert.AreEqual(contenu.Skip(0x20).Take(512), f.Octets);
             f.Defilement.Value = 1990;
             CollectionAssert.AreEqual(contenu.Skip(1984), f.Octets);
+            typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f.Defilement, new object[] { new KeyEventArgs(Keys.End) });
+            CollectionAssert.AreEqual(contenu.Skip(1984), f.Octets);
+            f.Deposer(Fichier(Suite(600)));
+            Assert.AreEqual(0, f.AdresseBase);
+            Assert.AreEqual(0, f.Defilement.Value);
             Assert.IsFalse(Ouvrir(Fichier(Suite(512))).Defilement.Visible);
             Assert.IsTrue(Ouvrir(Fichier(Suite(513))).Defilement.Visible);
         }
@@ -211,6 +226,8 @@ namespace VoirHexa.Tests
             Assert.IsFalse(f.EnUTF8);
             f.Deposer(Fichier(marque));
             Assert.IsTrue(f.EnUTF8);
+            f.Deposer(Fichier(new byte[] { 0xE9 }));
+            Assert.IsFalse(f.EnUTF8);
             Assert.IsTrue(Ouvrir(Fichier(Encoding.UTF8.GetBytes("Café naïve"))).EnUTF8);
             Assert.IsFalse(Ouvrir(Fichier(Encoding.GetEncoding("ISO-8859-1").GetBytes("Café naïve"))).EnUTF8);
             Assert.IsFalse(Ouvrir(Fichier(Encoding.ASCII.GetBytes("Cafe naive"))).EnUTF8);
@@ -237,8 +254,9 @@ namespace VoirHexa.Tests
             verifier(Keys.Up, 512);
             verifier(Keys.Prior, 0);
             verifier(Keys.Prior, 0);
-            verifier(Keys.End, 2000);
-            verifier(Keys.Next, 2000);
+            verifier(Keys.End, 1999);
+            Assert.AreEqual(16, f.Octets.Length);
+            verifier(Keys.Next, 1999);
             verifier(Keys.Home, 0);
         }
     }

@@ -216,24 +216,24 @@ namespace VoirHexa
         /// <summary>
         /// Counts lead bytes of the form 11xxxxxx followed by a 10xxxxxx byte against all bytes
         /// with the high bit set; UTF-8 is chosen when at least one such pair exists and pairs
-        /// reach half the high bytes. With 10 high bytes forming 4 pairs, total is 10, oktet 4, and
+        /// reach half the high bytes. With 10 high bytes forming 4 pairs, total is 10, paires 4, and
         /// 4 &lt; 5 keeps Latin-1.
         /// </summary>
         private void CheckFileType()
         {
             byte[] buf = new byte[4096];
             int size = f.Read(buf, 0, 4096);
-            int oktet = 0, total = 0;
+            int paires = 0, total = 0;
             for (int i = 0; i < size; i++)
             {
                 byte b = buf[i];
                 if ((b & 0x80) != 0x00) ++total;
                 if ((b & 0xC0) == 0xC0 && i < size - 1 && (buf[i + 1] & 0xC0) == 0x80)
                 {
-                    ++oktet;
+                    ++paires;
                 }
             }
-            if (oktet > 0 && oktet >= total / 2)
+            if (paires > 0 && paires >= total / 2)
                 enUTF8 = true;
         }
 

@@ -123,7 +123,6 @@ namespace VoirHexa
         string UTF8De(byte[] bytes, int a)
         {
             byte b = bytes[a];
-            ushort c = b;
 
             if (b < 32)
                 return ", " + contrôles[b];
@@ -134,12 +133,12 @@ namespace VoirHexa
                 // When the continuation bytes lie past the end of the 512-byte window, only the
                 // lead byte is described.
                 if (a + 1 >= bytes.Length) return ", first of a two-byte UTF-8 encoded character";
-                return ", two-byte UTF-8 encoded '" + (char)(((c & 0x1F) << 6) + (bytes[a + 1] & 0x3F)) + "'";
+                return ", two-byte UTF-8 encoded '" + (char)(((b & 0x1F) << 6) + (bytes[a + 1] & 0x3F)) + "'";
             }
             else if ((b & 0xF0) == 0xE0)
             {
                 if (a + 2 >= bytes.Length) return ", first of a three-byte UTF-8 encoded character";
-                return ", three-byte UTF-8 encoded '" + (char)(((c & 0xF) << 12) + ((bytes[a + 1] & 0x3F) << 6) + (bytes[a + 2] & 0x3F)) + "'";
+                return ", three-byte UTF-8 encoded '" + (char)(((b & 0xF) << 12) + ((bytes[a + 1] & 0x3F) << 6) + (bytes[a + 2] & 0x3F)) + "'";
             }
             else if ((b & 0xF8) == 0xF0)
                 return ", first of a four-byte UTF-8 encoded character";
